@@ -85,9 +85,7 @@ namespace JigSawedME_2
 			}
 			else
 			{
-				m_Puzzle.Dispose();
-				m_Puzzle = null;
-				Invalidate (ClientRectangle);
+				ClosePuzzle();
 			}
 		}
 
@@ -180,13 +178,7 @@ namespace JigSawedME_2
 				}
 				catch (SerializationException eSer)
 				{
-					if (m_Puzzle != null)
-					{
-						m_Puzzle.Dispose();
-						m_Puzzle = null;
-					}
-
-					Invalidate (ClientRectangle);
+					ClosePuzzle();
 
 					Console.WriteLine ("Failed to deserialize. Reason: " + eSer.Message);
 				}
