@@ -903,6 +903,7 @@ namespace JigSawedME_2
 			m_grpSelectedMouseOffset = new Point(0, 0);
 			m_rand				= new Random ();
 			m_PuzzleOptions		= newPuzzleOptions;
+			m_intPuzzleStartTime = Environment.TickCount;
 
 			CreateBackBuffer();
 
