@@ -17,6 +17,7 @@ namespace JigSawedME_2
 		private System.Windows.Forms.Label lblCurrentVersion;
 		private System.Windows.Forms.LinkLabel lblWebsite;
 		private System.Windows.Forms.Label lblProductName;
+		private System.Windows.Forms.Button buttonClose;
 
 		public AboutForm()
 		{
@@ -68,6 +69,7 @@ namespace JigSawedME_2
 			this.lblCopyright = new System.Windows.Forms.Label();
 			this.lblAppCopyright = new System.Windows.Forms.Label();
 			this.lblWebsite = new System.Windows.Forms.LinkLabel();
+			this.buttonClose = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// lblCompanyName
@@ -145,10 +147,20 @@ namespace JigSawedME_2
 			this.lblWebsite.Text = "http://www.puzzlesite.example";
 			this.lblWebsite.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lblWebsite_LinkClicked);
 			// 
+			// buttonClose
+			// 
+			this.buttonClose.Location = new System.Drawing.Point(94, 184);
+			this.buttonClose.Name = "buttonClose";
+			this.buttonClose.Size = new System.Drawing.Size(75, 23);
+			this.buttonClose.TabIndex = 0;
+			this.buttonClose.Text = "Close";
+			this.buttonClose.Click += new System.EventHandler(this.buttonClose_Click);
+			// 
 			// AboutForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.ClientSize = new System.Drawing.Size(263, 187);
+			this.ClientSize = new System.Drawing.Size(263, 219);
+			this.Controls.Add(this.buttonClose);
 			this.Controls.Add(this.lblWebsite);
 			this.Controls.Add(this.lblAppCopyright);
 			this.Controls.Add(this.lblCopyright);

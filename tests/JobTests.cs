@@ -194,13 +194,20 @@ namespace JigSawedME_2.Tests
 			using (AppForm form = NewForm())
 			{
 				string[] shown = null;
+				bool closedByButton = false;
 				WhileModal("AboutForm", () => Click(form, "menuAbout"), about =>
 				{
 					shown = new[] { "lblProductName", "lblAppCompanyName", "lblAppCurrentVersion", "lblAppCopyright" }
 						.Select(name => Get<Label>(about, name).Text).ToArray();
-					about.Close();
+					bool closing = false;
+					about.FormClosing += delegate { closing = true; };
+					Get<Button>(about, "buttonClose").PerformClick();
+					closedByButton = closing;
+					if (!closing)
+						about.Dispose();
 				});
 				Assert.Equal(new[] { "JigSawedME", "Pat Sample", "2.5.0", "2003 Pat Sample" }, shown);
+				Assert.True(closedByButton);
 			}
 		}
 
