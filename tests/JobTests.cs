@@ -202,6 +202,7 @@ namespace JigSawedME_2.Tests
 					bool closing = false;
 					about.FormClosing += delegate { closing = true; };
 					Get<Button>(about, "buttonClose").PerformClick();
+					// Read before the fallback: Dispose raises FormClosing too.
 					closedByButton = closing;
 					if (!closing)
 						about.Dispose();
