@@ -167,6 +167,7 @@ namespace JigSawedME_2
 				try
 				{
 					BinaryFormatter objFormatter = new BinaryFormatter();
+					objFormatter.Binder = new SavedPuzzleBinder();
 					if (m_Puzzle != null)
 					{
 						m_Puzzle.Dispose();
@@ -176,16 +177,38 @@ namespace JigSawedME_2
 					m_Puzzle.ResetupAfterDeserialize (this, ClientRectangle, m_PuzzleOptions);
 					EnablePuzzleLoadedMenuItems();
 				}
-				catch (SerializationException eSer)
+				catch (Exception eSer)
 				{
 					ClosePuzzle();
 
 					Console.WriteLine ("Failed to deserialize. Reason: " + eSer.Message);
+					MessageBox.Show ("Unable to Open Selected Puzzle File. " + eSer.Message);
 				}
 				finally
 				{
 					oSource.Close();
 				}
+			}
+		}
+
+		/// <summary>
+		/// A saved puzzle holds only these types, so a file that names any other is refused
+		/// before that type is created.
+		/// </summary>
+		private class SavedPuzzleBinder : SerializationBinder
+		{
+			private static readonly Type[] s_SavedTypes = { typeof(Puzzle), typeof(Group),
+				typeof(System.Collections.ArrayList), typeof(Bitmap), typeof(Rectangle), typeof(Color) };
+
+			public override Type BindToType(string strAssemblyName, string strTypeName)
+			{
+				foreach (Type type in s_SavedTypes)
+				{
+					if (type.FullName == strTypeName)
+						return type;
+				}
+
+				throw new SerializationException ("A saved puzzle does not hold " + strTypeName);
 			}
 		}
 

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Xunit;
 using static JigSawedME_2.Tests.Helpers;
@@ -132,6 +134,30 @@ namespace JigSawedME_2.Tests
 				Group right = Groups(form).OrderBy(g => Base(g).X).Last();
 				Assert.Matches("^You completed the Puzzle in 0 minute\\(s\\) and [0-9] seconds\\.$",
 					MessageOf(() => Drag(form, right, Base(right))));
+
+				// A damaged file drops the open puzzle with its menu items.
+				File.WriteAllText(file, "not a puzzle");
+				MessageOf(() => ClickWithFile(form, "menuItemOpenPuzzle", "OpenFileDlgPuzzle", file));
+				Assert.Null(Get<Puzzle>(form, "m_Puzzle"));
+				Assert.False(Get<MenuItem>(form, "menuShuffle").Enabled);
+
+				// A file holding a type that no puzzle holds is refused before that type is made.
+				using (Stream other = File.Create(file))
+					new BinaryFormatter().Serialize(other, new Probe());
+				MessageOf(() => ClickWithFile(form, "menuItemOpenPuzzle", "OpenFileDlgPuzzle", file));
+				Assert.False(Probe.Made);
+			}
+		}
+
+		[Serializable]
+		class Probe
+		{
+			public static bool Made;
+
+			[OnDeserialized]
+			void Mark(StreamingContext context)
+			{
+				Made = true;
 			}
 		}
 
