@@ -337,6 +337,7 @@ namespace JigSawedME_2
 			}
 			
 			// we'll always use the new bitmap!
+			m_bmpGroup.Dispose();
 			m_bmpGroup = bmpNew;
 		}
 		#endregion

@@ -113,7 +113,8 @@ namespace JigSawedME_2
 					int	iWidth = (int) (fSizeFactor * m_bmpImage.Width);
 					int	iHeight = (int) (fSizeFactor * m_bmpImage.Height);
 
-					m_bmpImage = new Bitmap(m_bmpImage, iWidth, iHeight);
+					using (Bitmap bmpLoaded = m_bmpImage)
+						m_bmpImage = new Bitmap(bmpLoaded, iWidth, iHeight);
 
 					if (m_bmpImage != null)
 						bSuccess = true;
@@ -141,6 +142,12 @@ namespace JigSawedME_2
 		/// </summary>
 		private void CreateBackBuffer()
 		{
+			// Release the buffers of the previous size
+			m_gBackBuffer?.Dispose();
+			m_bmpBackBuffer?.Dispose();
+			m_gInvertSelectedBuffer?.Dispose();
+			m_bmpInvertSelectedBuffer?.Dispose();
+
 			m_bmpBackBuffer		= new Bitmap(m_rcClientRect.Width, m_rcClientRect.Height,
 											 PixelFormat.Format32bppArgb);
 			m_gBackBuffer		= Graphics.FromImage(m_bmpBackBuffer);
@@ -518,10 +525,16 @@ namespace JigSawedME_2
 		{
 			// Release created images
 			m_Groups = null;
+			m_bmpImage?.Dispose();
 			m_bmpImage = null;
+			m_bmpPreview?.Dispose();
 			m_formHost = null;
 
 			// Release created buffers (in memory)
+			m_gBackBuffer?.Dispose();
+			m_bmpBackBuffer?.Dispose();
+			m_gInvertSelectedBuffer?.Dispose();
+			m_bmpInvertSelectedBuffer?.Dispose();
 			m_bmpBackBuffer = null;
 			m_gBackBuffer	= null;
 			m_bmpInvertSelectedBuffer = null;
