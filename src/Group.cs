@@ -110,8 +110,8 @@ namespace JigSawedME_2
 				xOffset = grpOther.m_rcBaseLocation.X - rcBaseCombined.X;
 				yOffset = grpOther.m_rcBaseLocation.Y - rcBaseCombined.Y;
 				// The corner pixel is forced to the transparent colour so the locked bytes at
-				// Scan0 give the exact key to skip, and line 168 puts the real pixel back
-				// afterwards.
+				// Scan0 give the exact key to skip. The real pixel is put back afterwards, unless
+				// one of our pixels was drawn there.
 				bmpNew.SetPixel(0, 0, ms_TransparentColor);
 
 				// use LockBits to get the raw pointers for fast operation
@@ -184,7 +184,8 @@ namespace JigSawedME_2
 				m_bmpGroup.UnlockBits(bmpDataOld);
 				bmpNew.UnlockBits(bmpDataNew);
 
-				bmpNew.SetPixel(0, 0, colOutside);
+				if (bmpNew.GetPixel(0, 0).ToArgb() == ms_TransparentColor.ToArgb())
+					bmpNew.SetPixel(0, 0, colOutside);
 			}
 			else
 			{ // we must combine the two bitmaps into one larger one...

@@ -92,8 +92,9 @@ namespace JigSawedME_2
 			bmpSrc.UnlockBits(bmpdataSrc);
 			bmpDest.UnlockBits(bmpdataDest);
 			// Restored only after UnlockBits, because GetPixel and SetPixel fail on a locked
-			// bitmap.
-			bmpDest.SetPixel(0,0,colorTopLeft);
+			// bitmap, and only when no source pixel was copied onto it.
+			if (bmpDest.GetPixel(0,0).ToArgb() == colorTransparent.ToArgb())
+				bmpDest.SetPixel(0,0,colorTopLeft);
 		}
 
 		/// <summary>
