@@ -179,8 +179,8 @@ namespace JigSawedME_2
 			bool	bSuccess = false;
 			Rect [] arcTmp = new Rect[iGroups];
 
-			int	iWidth  = m_bmpImage.Height;
-			int	iHeight = m_bmpImage.Width;
+			int	iWidth  = m_bmpImage.Width;
+			int	iHeight = m_bmpImage.Height;
 
 
 			bSuccess = true;
@@ -189,8 +189,8 @@ namespace JigSawedME_2
 			// all four sides.
 			for (int i = 0; i < iGroups; i++)
 			{
-				arcTmp[i].Left		= iHeight;
-				arcTmp[i].Top		= iWidth;
+				arcTmp[i].Left		= iWidth;
+				arcTmp[i].Top		= iHeight;
 				arcTmp[i].Right		= -1;
 				arcTmp[i].Bottom	= -1;		
 			}
