@@ -786,40 +786,39 @@ namespace JigSawedME_2
 		}
 
 		/// <summary>
-		/// Fills aGroupMap with a group index for every pixel and returns the group count. iGroupsX
-		/// counts rows and iGroupsY counts columns. For 100 target pieces on a 640x360 image that
-		/// is 7 rows by 13 columns, which gives 91 groups. Both counts must be at least 1, or the
-		/// divisions below throw.
+		/// Fills aGroupMap with a group index for every pixel and returns the group count. For 100
+		/// target pieces on a 640x360 image that is 7 rows by 13 columns, which gives 91 groups.
+		/// Both counts must be at least 1, or the divisions below throw.
 		/// </summary>
 		private int PopulateGroupMapFullyInterlocking(int[,] aGroupMap)
 		{
 			int x;
 			int y;
-			int	GroupCount;
+			int	iCurrentGroup;
 
 			int iWidth	= m_bmpImage.Width;
 			int iHeight	= m_bmpImage.Height;
 
 			// Determine the number of groups and their rough dimensions
 			//
-			int iGroupsX = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * (double)iHeight / (double)iWidth );
-			int iGroupsY = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * (double)iWidth / (double)iHeight );
-			int iGroupWidth = iWidth / iGroupsY;
-			int iGroupHeight = iHeight / iGroupsX;
-			int[] arcGroupWidths = new int[iGroupsY];
-			int[] arcGroupHeights = new int[iGroupsX];
+			int iGroupRows = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * (double)iHeight / (double)iWidth );
+			int iGroupColumns = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * (double)iWidth / (double)iHeight );
+			int iGroupWidth = iWidth / iGroupColumns;
+			int iGroupHeight = iHeight / iGroupRows;
+			int[] arcGroupWidths = new int[iGroupColumns];
+			int[] arcGroupHeights = new int[iGroupRows];
 
 			// First create X divisions in the puzzle
 			//
 			y = 0;
-			while (y < iGroupsY)
+			while (y < iGroupColumns)
 			{
 				arcGroupWidths[y] = iGroupWidth;
 				y++;
 			}
 			// Spread the remaining pixels out through the initial divisions
 			//
-			int iRemainder = iWidth - (iGroupsY * iGroupWidth);
+			int iRemainder = iWidth - (iGroupColumns * iGroupWidth);
 			y = 0;
 			while (y < iRemainder)
 			{
@@ -830,14 +829,14 @@ namespace JigSawedME_2
 			// Now create Y divisions in the puzzle
 			//
 			y = 0;
-			while (y < iGroupsX)
+			while (y < iGroupRows)
 			{
 				arcGroupHeights[y] = iGroupHeight;
 				y++;
 			}
 			// Spread the remaining pixels out through the initial divisions
 			//
-			iRemainder = iHeight - (iGroupsX * iGroupHeight);
+			iRemainder = iHeight - (iGroupRows * iGroupHeight);
 			y = 0;
 			while (y < iRemainder)
 			{
@@ -847,60 +846,60 @@ namespace JigSawedME_2
 
 			// create an array of integers for the puzzle
 			//
-			int nn = 0;
-			int mm = 0;
+			int iRow = 0;
+			int iColumn = 0;
 			int xCurrent = 0;
 			int yCurrent = 0;
-			GroupCount = -1;
+			iCurrentGroup = -1;
 
 
-			for (nn = 0; nn < iGroupsX; nn++)
+			for (iRow = 0; iRow < iGroupRows; iRow++)
 			{
 				xCurrent = 0;
-				for (mm = 0; mm < iGroupsY; mm++)
+				for (iColumn = 0; iColumn < iGroupColumns; iColumn++)
 				{
-					// Groups are numbered row by row, so a cell's index is row * iGroupsY +
-					// column, and the highest index is one less than the count returned.
-					GroupCount++;
+					// Groups are numbered row by row, so a cell's index is iRow * iGroupColumns +
+					// iColumn, and the highest index is one less than the count returned.
+					iCurrentGroup++;
 						
-					for (x = 0; x < arcGroupWidths[mm]; x++)
+					for (x = 0; x < arcGroupWidths[iColumn]; x++)
 					{
-						for (y = 0; y < arcGroupHeights[nn];y++)
+						for (y = 0; y < arcGroupHeights[iRow];y++)
 						{
-							aGroupMap[xCurrent + x, yCurrent + y] = GroupCount;
+							aGroupMap[xCurrent + x, yCurrent + y] = iCurrentGroup;
 						}
 					}
 
 					// Tabs are cut only into the cell above and the cell to the left, because
 					// those are already filled. A tab cut into a later cell would be overwritten
 					// when that cell is filled.
-					if (nn != 0)
+					if (iRow != 0)
 					{
 						// Not on the first pass, make upwards and downwards innies and outties
 
 						CreateUpDownInniesAndOuttiesForRowAndCol (aGroupMap,
 							xCurrent,
 							yCurrent,
-							arcGroupWidths[mm],
-							arcGroupHeights[nn]);
+							arcGroupWidths[iColumn],
+							arcGroupHeights[iRow]);
 					}
 
-					if (mm != 0)
+					if (iColumn != 0)
 					{
 						// Not on the first pass, make left and right innies and outties
 
 						CreateLeftRightInniesAndOuttiesForRowAndCol (aGroupMap,
 							xCurrent,
 							yCurrent,
-							arcGroupWidths[mm],
-							arcGroupHeights[nn]);
+							arcGroupWidths[iColumn],
+							arcGroupHeights[iRow]);
 					}			
-					xCurrent = xCurrent + arcGroupWidths[mm];
+					xCurrent = xCurrent + arcGroupWidths[iColumn];
 				}
-				yCurrent = yCurrent + arcGroupHeights[nn];
+				yCurrent = yCurrent + arcGroupHeights[iRow];
 			}
 
-			return iGroupsX * iGroupsY;
+			return iGroupRows * iGroupColumns;
 		}
 
 		/// <summary>
