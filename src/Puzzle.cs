@@ -680,13 +680,13 @@ namespace JigSawedME_2
 				// If the new X or Y move off the screen,
 				// clip them to the edge of the screen
 				//
-				int iInvalidateWidth = m_rcClientRect.Width - rcPrevious.Width;
-				if (xMoveTo > iInvalidateWidth)
-					xMoveTo = iInvalidateWidth;
+				int iMaxX = m_rcClientRect.Width - rcPrevious.Width;
+				if (xMoveTo > iMaxX)
+					xMoveTo = iMaxX;
 
-				int iInvalidateHeight = m_rcClientRect.Height - rcPrevious.Height;
-				if (yMoveTo > iInvalidateHeight)
-					yMoveTo = iInvalidateHeight;
+				int iMaxY = m_rcClientRect.Height - rcPrevious.Height;
+				if (yMoveTo > iMaxY)
+					yMoveTo = iMaxY;
 
 				Rectangle rcInvalidated = m_grpSelected.MoveTo(xMoveTo, yMoveTo);
 				
@@ -721,7 +721,7 @@ namespace JigSawedME_2
 				// bring new groups into reach.
 				while (grpAbsorb != null)
 				{
-					Rectangle RcInvalidated = m_grpSelected.AbsorbGroup(grpAbsorb);
+					Rectangle rcInvalidated = m_grpSelected.AbsorbGroup(grpAbsorb);
 					m_Groups.Remove(grpAbsorb);
 
 					foreach (Group grp in m_Groups)
@@ -735,11 +735,11 @@ namespace JigSawedME_2
 
 					// Redraw the real puzzle to the back buffer
 					//
-					DrawToBackBuffer(RcInvalidated);					
+					DrawToBackBuffer(rcInvalidated);					
 					
 					// Redraw all parts of the puzzle that were invalided
 					//
-					m_formHost.Invalidate(RcInvalidated);
+					m_formHost.Invalidate(rcInvalidated);
 
 					if (m_PuzzleOptions.PlaySounds)
 					{
