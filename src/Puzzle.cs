@@ -98,11 +98,11 @@ namespace JigSawedME_2
 
 			if (m_bmpImage != null)
 			{
-				if (((float)m_rcClientRect.Width/(float)m_bmpImage.Width) < 
-						((float)m_rcClientRect.Height/(float)m_bmpImage.Height))
-					fSizeFactor = (float)m_rcClientRect.Width/(float)m_bmpImage.Width;
+				if (((float)m_rcClientRect.Width/m_bmpImage.Width) < 
+						((float)m_rcClientRect.Height/m_bmpImage.Height))
+					fSizeFactor = (float)m_rcClientRect.Width/m_bmpImage.Width;
 				else
-					fSizeFactor = (float)m_rcClientRect.Height/(float)m_bmpImage.Height;
+					fSizeFactor = (float)m_rcClientRect.Height/m_bmpImage.Height;
 			
 				// Adjust the image to the user's specified size
 				//
@@ -125,8 +125,8 @@ namespace JigSawedME_2
 
 				// Make the preview image
 				//
-				m_bmpPreview = new Bitmap(m_bmpImage, Convert.ToInt32(Convert.ToDouble(m_bmpImage.Width) * 0.35), 
-					Convert.ToInt32 (Convert.ToDouble(m_bmpImage.Height) * 0.35));
+				m_bmpPreview = new Bitmap(m_bmpImage, Convert.ToInt32(m_bmpImage.Width * 0.35), 
+					Convert.ToInt32 (m_bmpImage.Height * 0.35));
 
 				m_formHost.MinimumSize = new Size(800, 600);
 
@@ -363,7 +363,7 @@ namespace JigSawedME_2
 			// First the bottom part of the shape
 			for (iY = ptBottom.Y; iY != ptRight.Y; iY--)
 			{
-				dXtmp = (1.0 - (double)((iY - ptRight.Y) * (iY - ptRight.Y)) / (double) (((ptBottom.Y - ptRight.Y) * (ptBottom.Y - ptRight.Y)))) * ptRight.X * ptRight.X;
+				dXtmp = (1.0 - (double)((iY - ptRight.Y) * (iY - ptRight.Y)) / ((ptBottom.Y - ptRight.Y) * (ptBottom.Y - ptRight.Y))) * ptRight.X * ptRight.X;
 				iX = (int) Math.Sqrt (dXtmp);
 
 				for (; iX >= 0; iX--)
@@ -373,7 +373,7 @@ namespace JigSawedME_2
 			// Now the small bottom side
 			for (iY = ptBottom.Y; iY != ptLeft.Y; iY--)
 			{
-				dXtmp = (1.0 - (double)((iY - ptLeft.Y) * (iY - ptLeft.Y)) / (double)((ptBottom.Y - ptLeft.Y) * (ptBottom.Y - ptLeft.Y))) * ptLeft.X * ptLeft.X;
+				dXtmp = (1.0 - (double)((iY - ptLeft.Y) * (iY - ptLeft.Y)) / ((ptBottom.Y - ptLeft.Y) * (ptBottom.Y - ptLeft.Y))) * ptLeft.X * ptLeft.X;
 				iX = (int) (-1.0 * Math.Sqrt (dXtmp));
 
 				for (; iX <= 0; iX++)
@@ -383,12 +383,12 @@ namespace JigSawedME_2
 			// Now the Left Bulge
 			for (iY = ptLeft.Y; iY >= 0; iY--)
 			{
-				dXtmp = (double)iY / (double) ptLeft.Y;
+				dXtmp = (double)iY / ptLeft.Y;
 
 				// Maps rows ptLeft.Y down to 0 onto a sine running from +pi/2 to -pi/2. This eases
 				// the edge from ptLeft.X at the bulge to ptTop1.X at the neck.
 				dXtmp = (dXtmp - 0.5) * Math.PI;
-				dXtmp = (Math.Sin (dXtmp) + 1.0) * (double)(ptTop1.X - ptLeft.X) / 2.0;
+				dXtmp = (Math.Sin (dXtmp) + 1.0) * (ptTop1.X - ptLeft.X) / 2.0;
 
 				iX = (int) (-1.0 * dXtmp) + ptTop1.X;
 				for (; iX <= 0; iX++)
@@ -398,9 +398,9 @@ namespace JigSawedME_2
 			// Now the Right Bulge
 			for (iY = ptRight.Y; iY >= 0; iY--)
 			{
-				dXtmp = (double)iY / (double) ptRight.Y;
+				dXtmp = (double)iY / ptRight.Y;
 				dXtmp = (dXtmp - 0.5) * Math.PI;
-				dXtmp = (Math.Sin (dXtmp) + 1.0) * (double)(ptRight.X - ptTop2.X) / 2.0;
+				dXtmp = (Math.Sin (dXtmp) + 1.0) * (ptRight.X - ptTop2.X) / 2.0;
 
 				iX = (int) dXtmp + ptTop2.X;
 				for (; iX >= 0; iX--)
@@ -801,8 +801,8 @@ namespace JigSawedME_2
 
 			// Determine the number of groups and their rough dimensions
 			//
-			int iGroupRows = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * (double)iHeight / (double)iWidth );
-			int iGroupColumns = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * (double)iWidth / (double)iHeight );
+			int iGroupRows = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * iHeight / iWidth );
+			int iGroupColumns = (int) Math.Sqrt ( (double) m_PuzzleOptions.TargetPieces * iWidth / iHeight );
 			int iGroupWidth = iWidth / iGroupColumns;
 			int iGroupHeight = iHeight / iGroupRows;
 			int[] arcGroupWidths = new int[iGroupColumns];
@@ -919,8 +919,8 @@ namespace JigSawedME_2
 
 			CreateBackBuffer();
 
-			m_bmpPreview = new Bitmap(m_bmpImage, Convert.ToInt32(Convert.ToDouble(m_bmpImage.Width) * 0.35), 
-				Convert.ToInt32 (Convert.ToDouble(m_bmpImage.Height) * 0.35));
+			m_bmpPreview = new Bitmap(m_bmpImage, Convert.ToInt32(m_bmpImage.Width * 0.35), 
+				Convert.ToInt32 (m_bmpImage.Height * 0.35));
 
 			DrawToBackBuffer(m_rcClientRect);
 			m_formHost.Invalidate();					
