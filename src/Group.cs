@@ -107,8 +107,6 @@ namespace JigSawedME_2
 				// set the bitmap's first pixel to what it should be...
 				Color colOutside = bmpNew.GetPixel(0, 0);
 			
-				xOffset = grpOther.m_rcBaseLocation.X - rcBaseCombined.X;
-				yOffset = grpOther.m_rcBaseLocation.Y - rcBaseCombined.Y;
 				// The corner pixel is forced to the transparent colour so the locked bytes at
 				// Scan0 give the exact key to skip. The real pixel is put back afterwards, unless
 				// one of our pixels was drawn there.
@@ -130,9 +128,6 @@ namespace JigSawedME_2
 				int iOldStride = bmpDataOld.Stride;
 
 				byte* bmpPtrNew = (byte *)(void *)bmpNewPtr;
-				// Stride can exceed width times 4 because rows are padded; this value is
-				// recomputed below from our own width before the copy loop uses it.
-				int iNewOffset = iNewStride - iWidth * 4;
 
 				transColor[0] = *bmpPtrNew;
 				transColor[1] = *(bmpPtrNew + 1);
@@ -142,7 +137,6 @@ namespace JigSawedME_2
 				xOffset = m_rcBaseLocation.X - rcBaseCombined.X;
 				yOffset = m_rcBaseLocation.Y - rcBaseCombined.Y;
 
-				bmpPtrNew = (byte *)(void *)bmpNewPtr;
 				// Example: our base at (30,20) inside a combined base at (10,10) gives xOffset 20
 				// and yOffset 10, so drawing starts 10 rows and 80 bytes into the destination.
 				bmpPtrNew += ((iNewStride * yOffset) + (xOffset * 4));
@@ -151,7 +145,7 @@ namespace JigSawedME_2
 
 				int iWidthOne = (m_bmpGroup.Width * 4);
 				int iOldOffset = (iOldStride - iWidthOne);
-				iNewOffset = iNewStride - iWidthOne;
+				int iNewOffset = iNewStride - iWidthOne;
 
 				for(y = 0; y < m_bmpGroup.Height; y++)
 				{
@@ -455,7 +449,7 @@ namespace JigSawedME_2
 			m_rcBaseLocation = rcBoundingBox;
 			// The screen location starts equal to the base, so a fresh group sits at its solved
 			// position.
-			m_rcLocation = new Rectangle(rcBoundingBox.X, rcBoundingBox.Y, rcBoundingBox.Width, rcBoundingBox.Height);
+			m_rcLocation = rcBoundingBox;
 			
 			return true;
 		}

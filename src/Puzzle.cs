@@ -584,7 +584,6 @@ namespace JigSawedME_2
 				using (Brush brBackground = new SolidBrush (m_PuzzleOptions.BackgroundColor))
 				{
 					m_gInvertSelectedBuffer.FillRectangle(brBackground, m_rcClientRect);
-					brBackground.Dispose();
 				}
 
 				// The preview goes in before the groups so pieces cover it. Its fuchsia pixels are

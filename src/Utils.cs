@@ -49,7 +49,6 @@ namespace JigSawedME_2
 			unsafe
 			{
 				byte * pbyteDest = (byte *)(void *)pDest;
-				int destPad = destStride - (bmpSrc.Width * 4);
 				// Copy the top-left pixel
 				//
 				rgb[0] = *pbyteDest;
@@ -58,13 +57,12 @@ namespace JigSawedME_2
 				rgb[3] = *(pbyteDest + 3);
 				// Go to the destination area
 				//
-				pbyteDest = (byte *)(void *)pDest;
 				pbyteDest += (destStride * yDest) + (xDest * 4);
 
 				byte * pbyteSrc = (byte *)(void *)pSrc;
 				int widthBytes = width * 4;
 				int srcPad = srcStride - widthBytes;
-				destPad = destStride - widthBytes;
+				int destPad = destStride - widthBytes;
 
 				for (int i = 0; i < height; i++)
 				{
