@@ -66,6 +66,15 @@ namespace JigSawedME_2
 		
 			// now to combined our area taken (and make sure requested drawing area matches this)
 			Rectangle rcCombined = Utils.GetBoundingRectangle(m_rcLocation, grpOther.m_rcLocation);
+
+			// Like a drag, keep the combined group at x and y of 0 or more, since the move above
+			// can go past the left or top edge.
+			if(rcCombined.X < 0)
+				rcCombined.X = 0;
+
+			if(rcCombined.Y < 0)
+				rcCombined.Y = 0;
+
 			Rectangle rcBaseCombined = Utils.GetBoundingRectangle(m_rcBaseLocation, grpOther.m_rcBaseLocation);
 
 			// The bitmap must be built before the base rectangle is replaced, because the copy

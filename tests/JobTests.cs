@@ -78,6 +78,15 @@ namespace JigSawedME_2.Tests
 				Assert.Equal(Color.FromArgb(63, 127, 128), shown.GetPixel(300 + 75, 250 + 75));
 				Assert.Equal(Color.FromArgb(191, 127, 128), shown.GetPixel(300 + 225, 250 + 75));
 			}
+
+			// The left piece, dropped against the left edge, lines up with its neighbour and stays inside the window.
+			using (AppForm form = NewForm())
+			{
+				Group[] pieces = TwoPieces(form);
+				Drag(form, pieces[1], new Point(Base(pieces[1]).X - 5, 20));
+				Drag(form, pieces[0], new Point(0, 20));
+				Assert.Equal(new Point(0, 20), Groups(form).Single().GetLocationRectangle().Location);
+			}
 		}
 
 		[Fact]
